@@ -149,7 +149,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component
+	public class Transform : Component, IEnumerable
 	{
 		internal Transform parent;
 		internal List<Transform> children = new List<Transform>();
@@ -157,6 +157,8 @@ namespace UnityEngine
 		public Vector3 position;
 
 		public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
+
+		public IEnumerator GetEnumerator() => children.GetEnumerator();
 
 		public void SetParent(Transform newParent, bool worldPositionStays = true)
 		{

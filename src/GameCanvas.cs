@@ -696,6 +696,7 @@ public class GameCanvas : MonoBehaviour
 	{
 		GameManager.Instance().currentScore = 0;
 		GameManager.Instance().cardsFlipped = 0;
+		GameManager.Instance().pairsFound = 0;
 		GameManager.Instance().canCardBeFlipped = true;
 		GameManager.Instance()._gameState = GameState.MainMenu;
 		Time.timeScale = 1;

@@ -244,12 +244,12 @@ namespace UnityEngine
 			Time.deltaTime = seconds * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Wake();
-			foreach (var behaviour in Behaviours().Where(b => !b.started))
+			foreach (var behaviour in Behaviours(true).Where(b => !b.started))
 			{
 				behaviour.started = true;
 				behaviour.Send("Start");
 			}
-			foreach (var behaviour in Behaviours())
+			foreach (var behaviour in Behaviours(true))
 			{
 				if (behaviour && behaviour.gameObject.activeInHierarchy)
 				{
@@ -267,14 +267,14 @@ namespace UnityEngine
 			FinishLoad();
 		}
 
-		static List<MonoBehaviour> Behaviours()
+		static List<MonoBehaviour> Behaviours(bool awoken)
 		{
-			return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => b.awoken).ToList();
+			return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => b.awoken == awoken).ToList();
 		}
 
 		internal static void Wake()
 		{
-			foreach (var behaviour in objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => !b.awoken).ToList())
+			foreach (var behaviour in Behaviours(false))
 			{
 				behaviour.awoken = true;
 				behaviour.Send("Awake");

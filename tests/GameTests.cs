@@ -44,11 +44,13 @@ public class GameTests : IDisposable
 
 	static int Face(int card) => Host.canvas.deckNumbers[card];
 
-	static int FirstOnBoard() => Cards.FindIndex(c => c.activeSelf);
+	static int OnBoard(Func<int, bool> fits) => Enumerable.Range(0, Cards.Count).FirstOrDefault(i => Cards[i].activeSelf && fits(i), -1);
 
-	static int MatchOf(int card) => Cards.FindIndex(c => c.activeSelf && Cards.IndexOf(c) != card && Face(Cards.IndexOf(c)) == Face(card));
+	static int FirstOnBoard() => OnBoard(i => true);
 
-	static int OtherThan(int card) => Cards.FindIndex(c => c.activeSelf && Face(Cards.IndexOf(c)) != Face(card));
+	static int MatchOf(int card) => OnBoard(i => i != card && Face(i) == Face(card));
+
+	static int OtherThan(int card) => OnBoard(i => Face(i) != Face(card));
 
 	static string Turn(int first, int second)
 	{

@@ -149,7 +149,7 @@ public class Database : ScriptableObject
 		}
 		// Splitting on the comma means a translated text cannot hold a comma; each row needs at
 		// least seven fields, or the indexing below throws.
-		var rows = file.text.Split("\n"[0]);
+		var rows = file.text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 		// Ignore first line because it says what is each column
 		for (int i = 1; i < rows.Length; i++)
 		{

@@ -582,6 +582,7 @@ public class GameCanvas : MonoBehaviour
 		// Freezes the game while the lost panel is shown; GoBackToMenu sets it back to 1.
 		Time.timeScale = 0;
 		GameManager.Instance().GameOver();
+		lostScorePointsText.text = GameManager.Instance().currentScore.ToString();
 		lostPanel.SetActive(true);
 	}
 

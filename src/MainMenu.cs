@@ -7,6 +7,11 @@ public class Link
 {
 	public string Android;
 	public string Ios;
+
+	public string ForPlatform()
+	{
+		return Application.platform == RuntimePlatform.IPhonePlayer ? Ios : Android;
+	}
 }
 
 public class MainMenu : MonoBehaviour {
@@ -116,7 +121,7 @@ public class MainMenu : MonoBehaviour {
 
 	public void RateUsClick() {
 		ToggleRateUsPanel(false);
-		Application.OpenURL(rateUsLink.Android);
+		Application.OpenURL(rateUsLink.ForPlatform());
 	}
 
 	public void ToggleOptionsPanel(bool show) {
@@ -159,19 +164,19 @@ public class MainMenu : MonoBehaviour {
 	public void MoreGamesClick(int buttonID) {
 		switch (buttonID) {
 		case 0:
-			Application.OpenURL(firstGameLink.Android);
+			Application.OpenURL(firstGameLink.ForPlatform());
 			break;
 		case 1:
-			Application.OpenURL(secondGameLink.Android);
+			Application.OpenURL(secondGameLink.ForPlatform());
 			break;
 		case 2:
-			Application.OpenURL(thirdGameLink.Android);
+			Application.OpenURL(thirdGameLink.ForPlatform());
 			break;
 		case 3:
-			Application.OpenURL(fourthGameLink.Android);
+			Application.OpenURL(fourthGameLink.ForPlatform());
 			break;
 		case 4:
-			Application.OpenURL(fifthGameLink.Android);
+			Application.OpenURL(fifthGameLink.ForPlatform());
 			break;
 		default:
 			break;

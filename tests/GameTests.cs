@@ -139,6 +139,21 @@ public class GameTests : IDisposable
 		}
 		Environment.SetEnvironmentVariable("LANG", "it_IT.UTF-8");
 		Assert.StartsWith("Easy" + NL + "Normal" + NL + "Hard", Host.Run("language " + (int)GameLanguage.Auto));
+		var file = Path.Combine(AppContext.BaseDirectory, "Resources", "translations.csv");
+		var csv = File.ReadAllText(file);
+		var texts = Database.Texts;
+		try
+		{
+			File.WriteAllText(file, csv.Replace("\n", "\r\n") + "\r\n");
+			Database.Texts = new Dictionary<string, Dictionary<string, string>>();
+			Database.Instance().AddTranslationsFromCSV();
+			Assert.Equal(texts, Database.Texts);
+		}
+		finally
+		{
+			File.WriteAllText(file, csv);
+			Database.Texts = texts;
+		}
 	}
 
 	[Fact]
@@ -196,8 +211,9 @@ public class GameTests : IDisposable
 	public void WhenTimeRunsOutTheGameIsLostAndTimeStandsUntilBackToTheMenu()
 	{
 		Host.Run("start easy");
-		var screen = Host.Run("wait " + (GameManager.Instance().timeForLevel + 1));
-		Assert.StartsWith("Time is up" + NL + "Game Over", screen);
+		Turn(FirstOnBoard(), MatchOf(FirstOnBoard()));
+		var screen = Host.Run("wait " + GameManager.Instance().timeForLevel);
+		Assert.StartsWith("Time is up" + NL + "Game Over" + NL + "Score" + NL + "10", screen);
 		Assert.Equal(GameState.GameOver, GameManager.Instance()._gameState);
 		Assert.Equal(0, Time.timeScale);
 		Host.Run("menu");
@@ -340,6 +356,19 @@ public class GameTests : IDisposable
 		Assert.DoesNotContain("More Games", Host.Run("more games"));
 		var links = new[] { menu.rateUsLink, menu.firstGameLink, menu.secondGameLink, menu.thirdGameLink, menu.fourthGameLink, menu.fifthGameLink };
 		Assert.All(links, link => Assert.Contains("opens " + link.Android + NL, output.ToString()));
+		var platform = Application.platform;
+		try
+		{
+			Application.platform = RuntimePlatform.IPhonePlayer;
+			Host.Run("rate");
+			Host.Run("more game 4");
+		}
+		finally
+		{
+			Application.platform = platform;
+		}
+		Assert.Contains("opens " + menu.rateUsLink.Ios + NL, output.ToString());
+		Assert.Contains("opens " + menu.fifthGameLink.Ios + NL, output.ToString());
 	}
 
 	[Fact]

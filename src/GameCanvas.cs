@@ -199,15 +199,12 @@ public class GameCanvas : MonoBehaviour
 
 	public void CreateCardsFor(Difficulty difficulty)
 	{
-		// These defaults are all replaced by the difficulty switch; the names do not match their
-		// use below: columnWidth is the first x, rowHeight the x step, anchorX the first y and
-		// anchorY the y step.
-		float columnWidth = 34f;
-		float rowHeight = 34f;
-		float anchorX = -30f;
-		float anchorY = -35f;
+		// These defaults are all replaced by the difficulty switch.
+		float firstColumnX = 34f;
+		float columnSpacing = 34f;
+		float firstRowY = -30f;
+		float rowSpacing = -35f;
 
-		int howManyCardsCreated = 0;
 		int columnsCounter = 0;
 		int rowsCounter = 0;
 		int howManyColumns = 0;
@@ -223,17 +220,17 @@ public class GameCanvas : MonoBehaviour
 				howManyColumns = 2;
 				imageSize = 220f;
 				imageSizeY = 220f;
-				columnWidth = -115f;
-				rowHeight = 115f;
-				anchorY = 230f;
+				firstColumnX = -115f;
+				columnSpacing = 115f;
+				rowSpacing = 230f;
 				// Without the timer panel the grid starts 60 units higher.
 				if (GameManager.Instance().timerEnabled)
 				{
-					anchorX = 220f;
+					firstRowY = 220f;
 				}
 				else
 				{
-					anchorX = 280f;
+					firstRowY = 280f;
 				}
 				break;
 			case Difficulty.Normal:
@@ -241,16 +238,16 @@ public class GameCanvas : MonoBehaviour
 				howManyColumns = 3;
 				imageSize = 162.5f;
 				imageSizeY = 162.5f;
-				columnWidth = -167.5f;
-				rowHeight = 167.5f;
-				anchorY = 167.5f;
+				firstColumnX = -167.5f;
+				columnSpacing = 167.5f;
+				rowSpacing = 167.5f;
 				if (GameManager.Instance().timerEnabled)
 				{
-					anchorX = 250f;
+					firstRowY = 250f;
 				}
 				else
 				{
-					anchorX = 310f;
+					firstRowY = 310f;
 				}
 				break;
 			case Difficulty.Hard:
@@ -258,16 +255,16 @@ public class GameCanvas : MonoBehaviour
 				howManyColumns = 4;
 				imageSize = 120f;
 				imageSizeY = 120f;
-				columnWidth = -187.5f;
-				rowHeight = 125f;
-				anchorY = 125f;
+				firstColumnX = -187.5f;
+				columnSpacing = 125f;
+				rowSpacing = 125f;
 				if (GameManager.Instance().timerEnabled)
 				{
-					anchorX = 275f;
+					firstRowY = 275f;
 				}
 				else
 				{
-					anchorX = 335f;
+					firstRowY = 335f;
 				}
 				break;
 		}
@@ -310,14 +307,14 @@ public class GameCanvas : MonoBehaviour
 			Vector3 cardAnchorPosition = Vector3.zero;
 
 			// On Normal, column 2 sits at -167.5 + 167.5 * 2 = 167.5.
-			cardAnchorPosition.x = (columnsCounter == 0) ? columnWidth : columnWidth + (rowHeight * columnsCounter);
-			cardAnchorPosition.y = (rowsCounter == 0) ? anchorX : anchorX - (anchorY * rowsCounter);
+			cardAnchorPosition.x = (columnsCounter == 0) ? firstColumnX : firstColumnX + (columnSpacing * columnsCounter);
+			cardAnchorPosition.y = (rowsCounter == 0) ? firstRowY : firstRowY - (rowSpacing * rowsCounter);
 
 			// With two columns the second card jumps two steps: -115 + 230 = 115, which keeps the
 			// pair centred.
 			if (columnsCounter != 0 && howManyColumns == 2)
 			{
-				cardAnchorPosition.x = columnWidth + (rowHeight * 2);
+				cardAnchorPosition.x = firstColumnX + (columnSpacing * 2);
 			}
 
 			card.GetComponent<RectTransform>().anchoredPosition3D = cardAnchorPosition;
@@ -338,7 +335,6 @@ public class GameCanvas : MonoBehaviour
 			card.GetComponent<Card>().onCardFlippedFront += onCardFlippedFront;
 			cards.Add(card);
 
-			howManyCardsCreated++;
 			columnsCounter++;
 
 			if (columnsCounter >= howManyColumns)

@@ -269,10 +269,7 @@ public class GameCanvas : MonoBehaviour
 				break;
 		}
 
-		int randomNumber = -1;
-		randomNumber = Random.Range(0, cardsSprites.Length);
-		randomNumber = Random.Range(0, cardsSprites.Length);
-		randomNumber = Random.Range(0, cardsSprites.Length);
+		int randomNumber = Random.Range(0, cardsSprites.Length);
 
 		// The first face is added without a duplicate check; the loop below adds distinct faces
 		// until there are half as many as cards.
@@ -281,8 +278,6 @@ public class GameCanvas : MonoBehaviour
 		// Create numbers
 		while (deckNumbers.Count < howManyCardsTotal / 2)
 		{
-			randomNumber = Random.Range(0, cardsSprites.Length);
-			randomNumber = Random.Range(0, cardsSprites.Length);
 			randomNumber = Random.Range(0, cardsSprites.Length);
 			if (!deckNumbers.Contains(randomNumber))
 			{

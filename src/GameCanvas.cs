@@ -351,9 +351,6 @@ public class GameCanvas : MonoBehaviour
 			GameManager.Instance().cardsFlipped++;
 			cardsPairsToCheck.Add(card.index);
 		}
-		else
-		{
-		}
 
 		if (GameManager.Instance().cardsFlipped == 2)
 		{
@@ -522,9 +519,6 @@ public class GameCanvas : MonoBehaviour
 				{
 					GameManager.Instance()._gameState = GameState.LoadingNextLevel;
 					YouWon();
-				}
-				else
-				{
 				}
 			}
 			else

@@ -71,8 +71,6 @@ public class ShopManager : MonoBehaviour, IStoreListener {
 		foreach (MyProduct product in ConsumableProducts) {
 			if(product.name == name) {
 				r = product;
-			}else {
-				continue;
 			}
 		}
 		return r;
@@ -83,8 +81,6 @@ public class ShopManager : MonoBehaviour, IStoreListener {
 		foreach (MyProduct product in NonConsumableProducts) {
 			if(product.name == name) {
 				r = product;
-			}else {
-				continue;
 			}
 		}
 		return r;

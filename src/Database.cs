@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Random = UnityEngine.Random;
 using UnityEngine;
 
 /// <summary>
@@ -59,14 +58,12 @@ public class Database : ScriptableObject
 			language = (GameLanguage)PlayerPrefs.GetInt("language");
 		}
 
-		string lang = Application.systemLanguage.ToString();
-
 		switch (language)
 		{
 			// Auto takes the system language name as is; if the table has no entry of that name,
 			// lookups fall back to English.
 			case GameLanguage.Auto:
-				gameLanguage = lang;
+				gameLanguage = Application.systemLanguage.ToString();
 				break;
 			case GameLanguage.English:
 				gameLanguage = "English";
@@ -153,7 +150,7 @@ public class Database : ScriptableObject
 		// Ignore first line because it says what is each column
 		for (int i = 1; i < rows.Length; i++)
 		{
-			var column = rows[i].Split(","[0]); // a comma ','
+			var column = rows[i].Split(',');
 
 			// A literal backslash-n in the file becomes a real line break.
 			var englishText = column[1].Replace("\\n", Environment.NewLine);

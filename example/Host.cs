@@ -53,13 +53,13 @@ public static class Host
 		switch (string.Join(" ", numbered ? words[..^1] : words))
 		{
 			case "start easy" when inMenu:
-				menu.StartGame(0);
+				menu.StartGame((int)Difficulty.Easy);
 				break;
 			case "start normal" when inMenu:
-				menu.StartGame(1);
+				menu.StartGame((int)Difficulty.Normal);
 				break;
 			case "start hard" when inMenu:
-				menu.StartGame(2);
+				menu.StartGame((int)Difficulty.Hard);
 				break;
 			case "options open" when inMenu:
 				menu.ToggleOptionsPanel(true);

@@ -208,7 +208,7 @@ public class GameCanvas : MonoBehaviour
 		int columnsCounter = 0;
 		int rowsCounter = 0;
 		int howManyColumns = 0;
-		float imageSize = 0f;
+		float imageSizeX = 0f;
 		float imageSizeY = 0f;
 
 		// Difficulty
@@ -218,7 +218,7 @@ public class GameCanvas : MonoBehaviour
 				// Easy is 3 rows of 2, Normal 4 rows of 3, Hard 5 rows of 4.
 				howManyCardsTotal = 6;
 				howManyColumns = 2;
-				imageSize = 220f;
+				imageSizeX = 220f;
 				imageSizeY = 220f;
 				firstColumnX = -115f;
 				columnSpacing = 115f;
@@ -236,7 +236,7 @@ public class GameCanvas : MonoBehaviour
 			case Difficulty.Normal:
 				howManyCardsTotal = 12;
 				howManyColumns = 3;
-				imageSize = 162.5f;
+				imageSizeX = 162.5f;
 				imageSizeY = 162.5f;
 				firstColumnX = -167.5f;
 				columnSpacing = 167.5f;
@@ -253,7 +253,7 @@ public class GameCanvas : MonoBehaviour
 			case Difficulty.Hard:
 				howManyCardsTotal = 20;
 				howManyColumns = 4;
-				imageSize = 120f;
+				imageSizeX = 120f;
 				imageSizeY = 120f;
 				firstColumnX = -187.5f;
 				columnSpacing = 125f;
@@ -315,7 +315,7 @@ public class GameCanvas : MonoBehaviour
 			card.GetComponent<RectTransform>().anchoredPosition3D = cardAnchorPosition;
 
 			Vector2 cardSizeDelta = card.GetComponent<RectTransform>().sizeDelta;
-			cardSizeDelta.x = imageSize;
+			cardSizeDelta.x = imageSizeX;
 			cardSizeDelta.y = imageSizeY;
 			card.GetComponent<RectTransform>().sizeDelta = cardSizeDelta;
 
